@@ -84,13 +84,13 @@ public class PieceTable
     public List<GameObject> m_pieces = new List<GameObject>();
     public readonly List<Piece> m_availablePieces = new List<Piece>();
 
-    public void UpdateAvailable(HashSet<string> knownRecipies, Player player, bool hideUnavailable, bool noPlacementCost)
+    public void UpdateAvailable(HashSet<string> knownRecipes, Player player, bool hideUnavailable, bool noPlacementCost)
     {
         m_availablePieces.Clear();
         foreach (GameObject prefab in m_pieces)
         {
             Piece piece = prefab.GetComponent<Piece>();
-            if (noPlacementCost || knownRecipies.Contains(piece.m_name)) m_availablePieces.Add(piece);
+            if (noPlacementCost || knownRecipes.Contains(piece.m_name)) m_availablePieces.Add(piece);
         }
     }
 }
