@@ -36,7 +36,7 @@ namespace PelriZo
             }
             catch (Exception ex)
             {
-                Logger.LogError("[MelteNoFixes] Error applying patches: " + ex.ToString());
+                Logger.LogError("[MelteNoFixes] Error applying patches: " + ex);
             }
         }
 
@@ -137,7 +137,7 @@ namespace PelriZo
             }
             catch (Exception ex)
             {
-                Logger.LogError("[MelteNoFixes] Error patching SLS progression: " + ex.ToString());
+                Logger.LogError("[MelteNoFixes] Error patching SLS progression: " + ex);
             }
         }
 

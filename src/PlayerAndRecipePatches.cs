@@ -79,7 +79,7 @@ namespace PelriZo
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogError("[MelteNoFixes] Error in UpdateKnownRecipesList prefix: " + e);
+                Debug.LogError("[MelteNoFixes] Error in UpdateKnownRecipesList prefix: " + e);
             }
         }
     }
@@ -98,7 +98,7 @@ namespace PelriZo
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogError("[MelteNoFixes] Error in PieceTable.UpdateAvailable prefix: " + e);
+                Debug.LogError("[MelteNoFixes] Error in PieceTable.UpdateAvailable prefix: " + e);
             }
         }
     }
@@ -126,7 +126,7 @@ namespace PelriZo
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogError("[MelteNoFixes] Error in GetAllPieceTables postfix: " + e);
+                Debug.LogError("[MelteNoFixes] Error in GetAllPieceTables postfix: " + e);
             }
         }
     }
@@ -150,7 +150,7 @@ namespace PelriZo
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogError("[MelteNoFixes] Error in CleanObjectDB: " + e);
+                Debug.LogError("[MelteNoFixes] Error in CleanObjectDB: " + e);
             }
         }
     }
@@ -182,7 +182,7 @@ namespace PelriZo
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogError("[MelteNoFixes] Error filtering recipes for UI: " + e);
+                Debug.LogError("[MelteNoFixes] Error filtering recipes for UI: " + e);
             }
         }
     }
