@@ -1,8 +1,6 @@
 using System;
 using System.Reflection;
 using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using BepInEx;
 using HarmonyLib;
 using UnityEngine;
