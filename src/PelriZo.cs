@@ -72,11 +72,10 @@ namespace PelriZo
                 if (user != null)
                 {
                     FixInventoryPrefabs(user.GetInventory());
-                    Vector3 userPos = user.transform.position;
                     // Every container with a collider within 25 units is repaired. A container
                     // with several colliders is visited more than once, which is harmless because
                     // only missing prefabs get filled in.
-                    Collider[] colliders = Physics.OverlapSphere(userPos, 25f);
+                    Collider[] colliders = Physics.OverlapSphere(user.transform.position, 25f);
                     for (int i = 0; i < colliders.Length; i++)
                     {
                         Container cont = colliders[i].GetComponentInParent<Container>();
