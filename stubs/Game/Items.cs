@@ -129,7 +129,6 @@ public class Smelter : MonoBehaviour
     public class ItemConversion
     {
         public ItemDrop m_from;
-        public ItemDrop m_to;
     }
 
     public ItemDrop m_fuelItem;
@@ -174,7 +173,6 @@ public class CookingStation : MonoBehaviour
     public class ItemConversion
     {
         public ItemDrop m_from;
-        public ItemDrop m_to;
     }
 
     public ItemDrop m_fuelItem;
