@@ -2,7 +2,6 @@
 // prints what came back.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using EpicLoot.Crafting;
 using StarLevelSystem.modules.LevelSystem;
 using StarLevelSystem.modules.Modifiers;
@@ -10,8 +9,7 @@ using UnityEngine;
 using static Scene;
 
 // The loader loads the soft dependencies first, then creates each plugin as a component.
-foreach (string mod in new[] { "StarLevelSystem", "EpicLoot", "CraftFromContainers" }) Assembly.Load(mod);
-new GameObject("CraftFromContainers").AddComponent<CraftFromContainers.BepInExPlugin>();
+LoadMods();
 new GameObject("MelteNoFixes").AddComponent<PelriZo.MelteNoFixesPlugin>();
 
 // A world whose first boss is beaten: the meadows are open, the black forest is locked.

@@ -1,9 +1,19 @@
 // Builds the host's objects as a game scene holds them; the example and the tests share it.
 using System;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scene
 {
+    /// <summary>
+    /// The loader's part for the soft dependencies: it loads them first, then starts CraftFromContainers.
+    /// </summary>
+    public static void LoadMods()
+    {
+        foreach (string mod in new[] { "StarLevelSystem", "EpicLoot", "CraftFromContainers" }) Assembly.Load(mod);
+        new GameObject("CraftFromContainers").AddComponent<CraftFromContainers.BepInExPlugin>();
+    }
+
     public static T Add<T>(Vector3 position) where T : Component, new()
     {
         T component = new GameObject(typeof(T).Name).AddComponent<T>();

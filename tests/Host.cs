@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using PelriZo;
 using UnityEngine;
 using Xunit;
@@ -18,8 +17,7 @@ public static class Host
     private static readonly Lazy<string> s_modLog = new Lazy<string>(() =>
     {
         _ = Log;
-        foreach (string mod in new[] { "StarLevelSystem", "EpicLoot", "CraftFromContainers" }) Assembly.Load(mod);
-        new GameObject("CraftFromContainers").AddComponent<CraftFromContainers.BepInExPlugin>();
+        Scene.LoadMods();
         return Capture(() => new GameObject("plugin").AddComponent<MelteNoFixesPlugin>());
     });
 
